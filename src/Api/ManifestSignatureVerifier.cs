@@ -1,3 +1,6 @@
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Crypto.Signers;
+using Org.BouncyCastle.Utilities.Encoders;
 using System;
 using System.Text.RegularExpressions;
 
@@ -5,8 +8,8 @@ namespace CLCore.Api
 {
     /// <summary>
     /// Verificación de manifest del cliente del juego.
-    /// Comprueba el formato de la firma Ed25519, del manifestSha256 y de la clave pública embebida.
-    /// La garantia activa es el match del manifestSha256 del RemoteVersion del site.
+    /// Verifica la firma Ed25519 del manifestSha256 (los 32 bytes del digest) con la clave pública embebida.
+    /// Sin clave valida embebida, la garantia es solo el match del manifestSha256 del RemoteVersion del site.
     /// </summary>
     public static class ManifestSignatureVerifier
     {
@@ -66,7 +69,8 @@ namespace CLCore.Api
         }
 
         /// <summary>
-        /// Lanza si la firma no tiene formato válido o si el manifestSha256 informado no es un sha256 hex.
+        /// Lanza si la firma no tiene formato válido, si el manifestSha256 informado no es un sha256 hex
+        /// o si, con clave embebida valida, la firma no verifica sobre el manifestSha256.
         /// </summary>
         public static void EnsureAcceptable(string manifestSha256, string signatureBase64, Action<string> log = null)
         {
@@ -83,7 +87,15 @@ namespace CLCore.Api
                 log("Firma presente (shape OK); sin clave publica embebida — solo se confia en match de manifestSha256.");
                 return;
             }
-            log("Firma + public key embebida OK (shape); Ed25519 crypto verify TODO — sha256 del manifiesto es la garantia activa.");
+            if (!HasValidManifestSha256(manifestSha256))
+                throw new InvalidOperationException("RemoteVersion no trae el manifestSha256 sobre el que se verifica la firma.");
+            var digest = Hex.Decode(manifestSha256.Trim());
+            var verifier = new Ed25519Signer();
+            verifier.Init(false, new Ed25519PublicKeyParameters(Convert.FromBase64String(key.Trim()), 0));
+            verifier.BlockUpdate(digest, 0, digest.Length);
+            if (!verifier.VerifySignature(Convert.FromBase64String(signatureBase64.Trim())))
+                throw new InvalidOperationException("La firma Ed25519 del build de cliente no corresponde al manifestSha256.");
+            log("Firma Ed25519 verificada con la clave publica embebida.");
         }
     }
 }

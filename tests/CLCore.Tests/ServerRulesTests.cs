@@ -6,6 +6,10 @@ using System.Net.Sockets;
 using System.Threading;
 using CLCore.Api;
 using CLCore.Models;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Crypto.Signers;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.Utilities.Encoders;
 using Xunit;
 
 namespace CLCore.Tests
@@ -45,19 +49,33 @@ namespace CLCore.Tests
         }
 
         [Fact]
-        public void ManifestSignatureIsCheckedForShape()
+        public void ManifestSignatureIsVerifiedWithTheEmbeddedKey()
         {
-            var signature = Convert.ToBase64String(new byte[64]);
+            var privateKey = new Ed25519PrivateKeyParameters(new SecureRandom());
             var sha = new string('a', 64);
+            var signer = new Ed25519Signer();
+            signer.Init(true, privateKey);
+            signer.BlockUpdate(Hex.Decode(sha), 0, 32);
+            var signature = Convert.ToBase64String(signer.GenerateSignature());
             var logged = new List<string>();
+            var embedded = ManifestSignatureVerifier.EmbeddedPublicKeyBase64;
+            ManifestSignatureVerifier.EmbeddedPublicKeyBase64 = Convert.ToBase64String(privateKey.GeneratePublicKey().GetEncoded());
+            try
+            {
+                ManifestSignatureVerifier.EnsureAcceptable(sha, signature, logged.Add);
 
-            ManifestSignatureVerifier.EnsureAcceptable(sha, signature, logged.Add);
-            ManifestSignatureVerifier.EnsureAcceptable(null, signature);
-
-            Assert.Single(logged);
-            Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(sha, Convert.ToBase64String(new byte[32])));
-            Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(sha, "no es base64"));
-            Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable("xyz", signature));
+                Assert.Single(logged);
+                Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(sha, Convert.ToBase64String(new byte[64])));
+                Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(new string('b', 64), signature));
+                Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(null, signature));
+                Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(sha, Convert.ToBase64String(new byte[32])));
+                Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable(sha, "no es base64"));
+                Assert.Throws<InvalidOperationException>(() => ManifestSignatureVerifier.EnsureAcceptable("xyz", signature));
+            }
+            finally
+            {
+                ManifestSignatureVerifier.EmbeddedPublicKeyBase64 = embedded;
+            }
         }
 
         [Fact]
