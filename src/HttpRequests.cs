@@ -45,6 +45,10 @@ namespace CLCore
                     StatusCode = HttpStatusCode.InternalServerError
                 };
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         public static HttpResponseMessage POST(string Uri, string Content)
@@ -68,6 +72,10 @@ namespace CLCore
                 {
                     StatusCode = HttpStatusCode.InternalServerError
                 };
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -95,6 +103,10 @@ namespace CLCore
                     StatusCode = HttpStatusCode.InternalServerError
                 };
             }
+            finally
+            {
+                client.Dispose();
+            }
         }
 
         public static HttpResponseMessage PUT(string Uri, string Content)
@@ -117,6 +129,10 @@ namespace CLCore
                 {
                     StatusCode = HttpStatusCode.InternalServerError
                 };
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
     }
