@@ -29,8 +29,7 @@ namespace CLCore
             try
             {
                 // Blocks the calling thread until the response arrives or the timeout fires.
-                var response = client.GetAsync(Uri).Result;
-                return response;
+                return client.GetAsync(Uri).Result;
             }
             catch (Exception e)
             {
@@ -59,8 +58,7 @@ namespace CLCore
             {
                 // Sent as raw UTF-8 bytes with no Content-Type header, unlike JsonPOST.
                 var content = new ByteArrayContent(Encoding.UTF8.GetBytes(Content));
-                var response = client.PostAsync(Uri, content).Result;
-                return response;
+                return client.PostAsync(Uri, content).Result;
             }
             catch (Exception e)
             {
@@ -89,8 +87,7 @@ namespace CLCore
                        JsonConvert.SerializeObject(Model),
                        Encoding.UTF8,
                        "application/json");
-                var response = client.PostAsync(Uri, content).Result;
-                return response;
+                return client.PostAsync(Uri, content).Result;
             }
             catch (Exception e)
             {
@@ -116,8 +113,7 @@ namespace CLCore
             try
             {
                 var content = new ByteArrayContent(Encoding.UTF8.GetBytes(Content));
-                var response = client.PutAsync(Uri, content).Result;
-                return response;
+                return client.PutAsync(Uri, content).Result;
             }
             catch (Exception e)
             {
