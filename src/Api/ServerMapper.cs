@@ -83,7 +83,7 @@ namespace CLCore.Api
                 }
             }
 
-            var ordered = (catalog ?? System.Linq.Enumerable.Empty<CatalogServerDto>())
+            var ordered = (catalog ?? Enumerable.Empty<CatalogServerDto>())
                 .Where(s => s != null && !string.IsNullOrWhiteSpace(s.Slug))
                 .OrderByDescending(s => s.Promotion != null && s.Promotion.IsFeatured)
                 .ThenByDescending(s => s.Score)
