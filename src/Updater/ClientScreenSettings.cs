@@ -34,8 +34,8 @@ namespace CLCore.Updater
             bool fullScreen = profile.FullScreen;
 
             // From build 5600 a full-screen 1920x1080 client is written as windowed.
-            bool useMediumResolution = is1920 && fullScreen && serverVersion >= 5600;
-            bool effectiveFullScreen = fullScreen && !useMediumResolution;
+            bool forceWindowed = is1920 && fullScreen && serverVersion >= 5600;
+            bool effectiveFullScreen = fullScreen && !forceWindowed;
 
             var ini = new IniManager(gameSetupPath, "ScreenMode");
             // FullScrType is inverted: 0 means full screen, 1 windowed.
